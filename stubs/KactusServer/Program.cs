@@ -2,10 +2,9 @@
 // and answers each call from an in-memory SQLite database. Not a rebuild of Kactus.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using System.ServiceModel;
-using System.ServiceModel.Description;
-using System.Xml;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Dispatcher;
 using KNmMpfieBD.ServiceReference;
 using Mono.Data.Sqlite;
 
@@ -31,12 +30,9 @@ namespace KactusServer
             var host = new ServiceHost(typeof(AppServer));
             var endpoint = host.AddServiceEndpoint(typeof(IAppServerContract), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://localhost:" + args[0] + "/KNmMpfieWCF");
-            foreach (var operation in endpoint.Contract.Operations)
-            {
-                operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
-                operation.Behaviors.Add(new KnownTypesSerializerBehavior(operation));
-            }
             host.Open();
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+                dispatcher.ErrorHandlers.Add(new FaultReplyHandler());
             Console.WriteLine("KactusServer listening on " + endpoint.Address);
             Console.In.ReadToEnd();
             host.Close();
@@ -69,25 +65,19 @@ namespace KactusServer
         }
     }
 
-    // Mono's formatter reads an operation's known types only for the Begin/End pattern:
-    // this serializer behavior hands them on for the synchronous operations too.
-    public class KnownTypesSerializerBehavior : DataContractSerializerOperationBehavior
+    // Mono's dispatcher sends a fault without RelatesTo, so the client never matches it to its request,
+    // and with a fixed text in place of the exception's: this sends the exception's text as the reply.
+    public class FaultReplyHandler : IErrorHandler
     {
-        readonly OperationDescription operation;
-
-        public KnownTypesSerializerBehavior(OperationDescription operation) : base(operation)
+        public bool HandleError(Exception error)
         {
-            this.operation = operation;
+            return false;
         }
 
-        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            return new DataContractSerializer(type, name, ns, operation.KnownTypes);
-        }
-
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
-        {
-            return new DataContractSerializer(type, name, ns, operation.KnownTypes);
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), (string)null);
+            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
     }
 }
