@@ -2,9 +2,12 @@
 // and answers each call from an in-memory SQLite database. Not a rebuild of Kactus.
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
+using System.Xml;
 using KNmMpfieBD.ServiceReference;
 using Mono.Data.Sqlite;
 
@@ -30,6 +33,11 @@ namespace KactusServer
             var host = new ServiceHost(typeof(AppServer));
             var endpoint = host.AddServiceEndpoint(typeof(IAppServerContract), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://localhost:" + args[0] + "/KNmMpfieWCF");
+            foreach (var operation in endpoint.Contract.Operations)
+            {
+                operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operation.Behaviors.Add(new KnownTypesSerializerBehavior(operation));
+            }
             host.Open();
             foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
                 dispatcher.ErrorHandlers.Add(new FaultReplyHandler());
@@ -65,6 +73,28 @@ namespace KactusServer
         }
     }
 
+    // Mono's formatter reads an operation's known types only for the Begin/End pattern:
+    // this serializer behavior hands them on for the synchronous operations too.
+    public class KnownTypesSerializerBehavior : DataContractSerializerOperationBehavior
+    {
+        readonly OperationDescription operation;
+
+        public KnownTypesSerializerBehavior(OperationDescription operation) : base(operation)
+        {
+            this.operation = operation;
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        {
+            return new DataContractSerializer(type, name, ns, operation.KnownTypes);
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
+        {
+            return new DataContractSerializer(type, name, ns, operation.KnownTypes);
+        }
+    }
+
     // Mono's dispatcher sends a fault without RelatesTo, so the client never matches it to its request,
     // and with a fixed text in place of the exception's: this sends the exception's text as the reply.
     public class FaultReplyHandler : IErrorHandler
@@ -76,6 +106,8 @@ namespace KactusServer
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
+            if (OperationContext.Current == null) // an error outside any operation: no request to answer
+                return;
             fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), (string)null);
             fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
