@@ -113,9 +113,8 @@ namespace KactusServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             var key = Row is object[] ? ((object[])Row)[0] : Row;
-            var columns = new List<string>();
-            Query("SELECT * FROM " + Quote(ProviderName) + " LIMIT 0", null, columns);
-            return Query("SELECT * FROM " + Quote(ProviderName) + " WHERE " + Quote(columns[0]) + " = ?", new[] { key }).FirstOrDefault();
+            var columns = (object[])AS_GetParams(ProviderName, ref OwnerData);
+            return Query("SELECT * FROM " + Quote(ProviderName) + " WHERE " + Quote((string)columns[0]) + " = ?", new[] { key }).FirstOrDefault();
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)

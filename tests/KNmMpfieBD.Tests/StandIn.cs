@@ -26,6 +26,7 @@ namespace KNmMpfieBD.Tests
             var line = process.StandardOutput.ReadLine();
             if (line == null || !line.Contains("listening"))
                 throw new InvalidOperationException("the stand-in server did not start: " + line);
+            process.StandardOutput.ReadToEndAsync(); // keeps Mono's logging from filling the pipe
         }
 
         public int Port { get; }
