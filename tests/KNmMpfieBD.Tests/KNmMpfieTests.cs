@@ -19,11 +19,11 @@ namespace KNmMpfieBD.Tests
 
         public KNmMpfieTests(ServerFixture fixture) => port = fixture.Server.Port;
 
-        static KNmMpfie Connect(int port, string password = "secreta")
+        static KNmMpfie Connect(int port)
         {
             var kactus = new KNmMpfie();
             kactus.Set_Appserver("localhost:" + port, "KNmMpfieWCF");
-            Assert.Equal(0, kactus.ProgramLogin(new object[] { "ana", password }, out _, out _));
+            Assert.Equal(0, kactus.ProgramLogin(new object[] { "ana", "secreta" }, out _, out _));
             return kactus;
         }
 
