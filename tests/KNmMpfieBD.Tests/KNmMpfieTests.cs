@@ -44,6 +44,11 @@ namespace KNmMpfieBD.Tests
             Assert.Equal(new object[] { "ana" }, data);
             Assert.Equal(1, kactus.ProgramLogin(new object[] { "ana", "mala" }, out _, out error));
             Assert.Equal("Usuario o clave incorrectos", error);
+
+            using var unreachable = new KNmMpfie();
+            unreachable.Set_Appserver("localhost:" + StandIn.FreePort(), "KNmMpfieWCF");
+            Assert.Equal(1, unreachable.ProgramLogin(new object[] { "ana", "secreta" }, out _, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
@@ -136,6 +141,7 @@ namespace KNmMpfieBD.Tests
             try
             {
                 server.Dispose();
+                Assert.Throws<COMException>(() => kactus.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _));
                 server = new StandIn(recoveryPort, "ana=secreta");
                 var e = Assert.Throws<COMException>(() => kactus.Generic(new object[] { 1 }, out _));
                 Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);

@@ -65,14 +65,9 @@ namespace KNmMpfieBD
                 else
                     return w_return;   
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                var w_return = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (w_return == null)
-                    return DBNull.Value;
-                else
-                    return w_return;   
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -285,13 +280,13 @@ namespace KNmMpfieBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -486,14 +481,9 @@ namespace KNmMpfieBD
                 pDataOUT = arrB;
                 return j;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                object[] aps = (object[])pDataIN;
-                object[] arrB;
-                int j = com.EjecutarSQL(aps, out arrB, out pStError);
-                pDataOUT = arrB;
-                return j;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
