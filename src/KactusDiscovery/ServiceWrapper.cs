@@ -6,10 +6,10 @@ namespace KactusDiscovery
     // connection named it: the server's computer (may carry the port) and the service.
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string server, string service)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new EndpointAddress("net.tcp://" + server + "/" + service));
             Channel = factory.CreateChannel();
         }
 

@@ -7,7 +7,7 @@ namespace KNmMpfieBD
     [Guid("CB71F24E-D3F2-4BF3-B7E7-396110CD25A8")]
     public interface IKNmMpfie
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string service);
  
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
  

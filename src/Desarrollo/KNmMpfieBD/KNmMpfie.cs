@@ -17,8 +17,8 @@ namespace KNmMpfieBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
  
         public KNmMpfie()
@@ -28,18 +28,18 @@ namespace KNmMpfieBD
  
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
                 throw new COMException(this.g_Txterror);
             }
         }
  
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppServerContract>(valueA, valueB).Channel;
+            g_server = server;
+            g_service = service;
+            com = new ServiceWrapper<IAppServerContract>(server, service).Channel;
         }
  
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
