@@ -266,11 +266,11 @@ namespace KNmMpfieBD
             try
             {
                 g_data_in = p_data_in;
-                object[] arrA = (object[])p_data_in;
-                object[] arrB;
-                int j = com.ProgramLogin(arrA, out arrB, out p_txtError);
-                p_data_out = arrB;
-                return j;
+                object[] pPDataIN = (object[])p_data_in;
+                object[] pPDataOUT;
+                int w_return = com.ProgramLogin(pPDataIN, out pPDataOUT, out p_txtError);
+                p_data_out = pPDataOUT;
+                return w_return;
             }
             catch (FaultException e)
             {
@@ -296,22 +296,22 @@ namespace KNmMpfieBD
  
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] arrA;
+            object[] pPDataIN;
             if (pDataIN is DBNull)
             {
-                arrA = new object[1];
-                arrA[0] = "";
+                pPDataIN = new object[1];
+                pPDataIN[0] = "";
             }
             else
             {
-                arrA = (object[])pDataIN;
+                pPDataIN = (object[])pDataIN;
             }
             try
             {
-                object[] arrB;
-                int j = com.Generic(arrA, out arrB);
-                pDataOUT = arrB;
-                return j;
+                object[] pPDataOUT;
+                int w_return = com.Generic(pPDataIN, out pPDataOUT);
+                pDataOUT = pPDataOUT;
+                return w_return;
             }
             catch (FaultException e)
             {
@@ -414,8 +414,7 @@ namespace KNmMpfieBD
             {
                 object[] pPDataIN = (object[])pDataIN;
 
-                int j = com.GenerarRMT(pPDataIN);
-                return j;
+                return com.GenerarRMT(pPDataIN);
             }
             catch (FaultException e)
             {
@@ -463,10 +462,10 @@ namespace KNmMpfieBD
             try
             {
                 object[] pPDataIN = (object[])pDataIN;
-                object[] arrB;
-                int j = com.EjecutarSQL(pPDataIN, out arrB, out pStError);
-                pDataOUT = arrB;
-                return j;
+                object[] pPDataOUT;
+                int w_return = com.EjecutarSQL(pPDataIN, out pPDataOUT, out pStError);
+                pDataOUT = pPDataOUT;
+                return w_return;
             }
             catch (FaultException e)
             {
@@ -475,11 +474,11 @@ namespace KNmMpfieBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] aps = (object[])pDataIN;
-                object[] arrB;
-                int j = com.EjecutarSQL(aps, out arrB, out pStError);
-                pDataOUT = arrB;
-                return j;
+                object[] pPDataIN = (object[])pDataIN;
+                object[] pPDataOUT;
+                int w_return = com.EjecutarSQL(pPDataIN, out pPDataOUT, out pStError);
+                pDataOUT = pPDataOUT;
+                return w_return;
             }
             catch (TimeoutException e)
             {
